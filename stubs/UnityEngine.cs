@@ -17,6 +17,10 @@ namespace UnityEngine
 
         public static implicit operator bool(Object obj) => obj != null && !obj.destroyed;
 
+        // Calls the target's own method of that name, public or not, as the engine calls Awake and Start.
+        internal static void CallByName(object target, string methodName) =>
+            target.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(target, null);
+
         // Copies the object with its children and components under the given parent.
         public static GameObject Instantiate(GameObject original, Transform parent, bool instantiateInWorldSpace)
         {
@@ -86,7 +90,7 @@ namespace UnityEngine
         internal Component AddComponent(Type type)
         {
             Component component = Attach((Component)Activator.CreateInstance(type));
-            type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
+            CallByName(component, "Awake");
             return component;
         }
 
@@ -116,7 +120,7 @@ namespace UnityEngine
         {
             foreach (Component component in components.ToList())
             {
-                component.GetType().GetMethod(methodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(component, null);
+                CallByName(component, methodName);
             }
         }
     }
@@ -157,7 +161,7 @@ namespace UnityEngine
         public static T CreateInstance<T>() where T : ScriptableObject, new()
         {
             T instance = new T();
-            typeof(T).GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(instance, null);
+            CallByName(instance, "Awake");
             return instance;
         }
     }
