@@ -66,7 +66,7 @@ namespace SkysieCaptain
                     {
                         if (AppliedMods != null)
                         {
-                            ClearSkinModifications(LastModelObject, AppliedMods);
+                            ClearSkinModifications(modelObject, AppliedMods);
                             return;
                         }
                     }
@@ -123,8 +123,8 @@ namespace SkysieCaptain
             }
 
             /// <summary>
-            /// All modifications share one ModificationList, and applying to a second model
-            /// overwrites the instance fields on those shared objects.
+            /// All models share one ModificationList, so each model gets its own copy of every
+            /// modification, whose instance fields then hold that model's objects.
             /// </summary>
             private static void ApplySkinModifications(GameObject modelObject, AppliedModifications modifications)
             {
@@ -136,7 +136,7 @@ namespace SkysieCaptain
                 //generic handler for applying table of modifications
                 foreach (Modification instance in ModificationList)
                 {
-                    ApplyModification(modelObject, charModel, instance, modifications);
+                    ApplyModification(modelObject, charModel, instance.Clone(), modifications);
                 }
             }
             private static void ApplyModification(GameObject modelObject, CharacterModel characterModel, Modification modification, AppliedModifications modifications)
@@ -319,9 +319,9 @@ namespace SkysieCaptain
                         r.bones = boneList.ToArray();
                     }
                 }
-                Destroy(modifications.OtherModifications[0].inst_dynamicBone);
-                Destroy(modifications.OtherModifications[0].inst_armature);
-                Destroy(modifications.OtherModifications[0].instance);
+                Destroy(modification.inst_dynamicBone);
+                Destroy(modification.inst_armature);
+                Destroy(modification.instance);
                 // Removal must succeed for the while loop in ClearSkinModifications to finish.
                 if (!(modifications.OtherModifications.Remove(modification))) InstanceLogger.LogError("Skin Modification was not removed");
             }
@@ -358,7 +358,7 @@ namespace SkysieCaptain
             /// <summary>
             /// Returns the index of the first bone after the target that is neither the target nor
             /// one of its descendants, so inserting there places new bones right after the target's
-            /// subtree. If no such bone follows the target, Count - 1 is returned.
+            /// subtree. If no such bone follows the target, Count is returned.
             /// </summary>
             private static int FindBoneIndex2(Transform targetBone, List<Transform> BoneList)
             {
@@ -416,7 +416,7 @@ namespace SkysieCaptain
                         Debug.Log("Parent Name: " + currentParent.name);
                     }
                 }
-                return BoneList.Count - 1;
+                return BoneList.Count;
             }
             /// <summary>
             /// Only skinned renderers that are direct children of the model object count as base
@@ -733,8 +733,8 @@ namespace SkysieCaptain
             }
         }
         /// <summary>
-        /// One instance describes one attachment. The inst_ fields and the bone range hold the
-        /// state of the most recent application.
+        /// One instance describes one attachment. The copy applied to a model holds that model's
+        /// inst_ fields and bone range.
         /// </summary>
         private class Modification // custom class that contains all data about a modification. Now returns the prefab for proper asset loading
         {
@@ -764,6 +764,7 @@ namespace SkysieCaptain
                     Debug.Log("Asset at " + PrefabPath + " was not loaded");
                 }
             }
+            public Modification Clone() => (Modification)MemberwiseClone();
         }
         /// <summary>
         /// Holds the modifications applied to one model object. It is keyed by that object in

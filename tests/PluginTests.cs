@@ -103,7 +103,22 @@ public class PluginTests
     }
 
     [Fact]
-    public void WhenNothingFollowsThePelvisSubtreeTheTailGoesBeforeTheLastBone()
+    public void TwoModelsWearingTheSkinEachLoseOnlyTheirOwnTail()
+    {
+        string[] bare = BoneNames(model);
+        GameObject other = OtherCaptainModel();
+        Skins.ApplySkin(1);
+        SkysieCaptainPlugin.SkinDef.Apply(other);
+        Skins.ApplySkin(0);
+        Assert.Empty(model.GetComponentsInChildren<DynamicBone>(true));
+        Assert.Equal(bare, BoneNames(model));
+        Assert.Single(other.GetComponentsInChildren<DynamicBone>(true));
+        Assert.Equal(12, BoneNames(other).Length);
+        other.GetComponent<ModelSkinController>().ApplySkin(0);
+    }
+
+    [Fact]
+    public void WhenNothingFollowsThePelvisSubtreeTheTailGoesAfterTheLastBone()
     {
         GameObject other = OtherCaptainModel();
         foreach (SkinnedMeshRenderer renderer in other.GetComponentsInChildren<SkinnedMeshRenderer>(true))
@@ -111,7 +126,7 @@ public class PluginTests
             renderer.bones = renderer.bones.Take(6).ToArray();
         }
         SkysieCaptainPlugin.SkinDef.Apply(other);
-        Assert.Equal(new[] { "ROOT", "base", "pelvis", "thigh.l", "calf.l", "deeznuts", "Tail", "TailRoot.001", "TailRoot.002", "thigh.r" }, BoneNames(other));
+        Assert.Equal(new[] { "ROOT", "base", "pelvis", "thigh.l", "calf.l", "thigh.r", "deeznuts", "Tail", "TailRoot.001", "TailRoot.002" }, BoneNames(other));
         other.GetComponent<ModelSkinController>().ApplySkin(0);
     }
 
