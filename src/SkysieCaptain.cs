@@ -604,10 +604,9 @@ namespace SkysieCaptain
             MethodInfo Method = typeof(SkinDef).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic);
             HookEndpointManager.Add(Method, new Action<Action<SkinDef>, SkinDef>(Nothing));
             AddCaptainBodySkysieCaptainSkin();
-            MethodInfo Method2 = typeof(SkinDef).GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic);
             // Removal works with a new delegate because delegates to the same static method
             // compare equal.
-            HookEndpointManager.Remove(Method2, new Action<Action<SkinDef>, SkinDef>(Nothing));
+            HookEndpointManager.Remove(Method, new Action<Action<SkinDef>, SkinDef>(Nothing));
         }
         /// <summary>
         /// caches the created skindef
