@@ -269,7 +269,7 @@ namespace SkysieCaptain
                 SkinnedMeshRenderer[] renderers = instance.GetComponentsInChildren<SkinnedMeshRenderer>(true);
                 // The array grows by exactly the number of new renderers, and the loop fills only
                 // the new tail slots.
-                Array.Resize(ref (characterModel.baseRendererInfos), characterModel.baseRendererInfos.Length + renderers.Length);
+                Array.Resize(ref characterModel.baseRendererInfos, characterModel.baseRendererInfos.Length + renderers.Length);
                 if (renderers.Length != 0)
                 {
                     // n counts down from the number of new renderers, so slot Length - n receives
